@@ -55,6 +55,11 @@ namespace OpenSaveLibrary
             }
             get { return currentBehaviour; }
         }
+        public PopupRenderingModes PopupRenderingMode
+        {
+            set { popupRenderingMode = value; }
+            get { return popupRenderingMode; }
+        }
         public states State
         {
             set 

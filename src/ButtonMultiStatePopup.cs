@@ -260,7 +260,7 @@ namespace OpenSaveLibrary
 			this.BringToFront();
 			this.Parent.Invalidate();
 			if(!expanded && sender==button) {
-				if(currentBehaviour == Behaviours.OPEN_ON_HOVER) {
+				if(currentBehaviour == Behaviours.OPEN_WITH_MOUSEOVER) {
 					showTimer.Start();
 				}
 			}
@@ -592,7 +592,7 @@ namespace OpenSaveLibrary
 		/// </summary>
 		public bool CloseOnPopupSelect { get { return this.closeOnPopupSelect; } set { closeOnPopupSelect = value; } }
 
-		private Behaviours currentBehaviour = Behaviours.OPEN_ON_HOVER; // default behaviour
+		private Behaviours currentBehaviour = Behaviours.OPEN_WITH_MOUSEOVER; // default behaviour
 		/// <summary>
 		/// Select the behaviour of this controls popup window
 		/// </summary>

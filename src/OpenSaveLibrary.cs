@@ -245,7 +245,7 @@ namespace OpenSaveLibrary {
             // during this showing of the dialog.
             saveMenuChecked = false;
             if (WIN32.showSaveFileDialog ( ((int) hwndOwner),
-                ReadOnlyWarningText, Comment, commentText, saveCheckBoxText, editMenuButtonText,
+                Comment, ReadOnlyWarningText, commentText, saveCheckBoxText, editMenuButtonText,
                 InitialDirectory, InitialFile, filter, DefaultExtension,
                 SSDCommentCallBack, commentCB, filenameCB, savemenuCB, OKClickedCB, checkBoxStartValue) == 0) {
                 return DialogResult.Cancel;

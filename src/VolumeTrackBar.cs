@@ -983,7 +983,8 @@ namespace OpenSaveLibrary
 		// update the view for any changes
 		void updateView()
 		{								
-		
+			setSliderPosFromCurrentValue();
+			Invalidate();
 		}		
 		#endregion
 	}
