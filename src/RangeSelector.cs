@@ -542,12 +542,12 @@ namespace OpenSaveLibrary
 
 		private int getValueFromCurrentPos(LimitBand lb)
 		{
-			// When min equals max, every position reports 0.
+			// When min equals max, every position reports min.
 			if(maxValue == minValue)
-				return 0;
-			// The value scales over max - min + 1 steps; for example with min 0, max 10 and a
-			// 200-pixel bar, X 100 pixels from the left gives 0.5 * 11 = 5.
-			return (int)((((float)(lb.X - rangeRect.Left) / (float)(rangeRect.Right - rangeRect.Left)) * (maxValue - minValue + 1)));
+				return minValue;
+			// The value scales over max - min + 1 steps above min; for example with min 0, max 10
+			// and a 200-pixel bar, X 100 pixels from the left gives 0.5 * 11 = 5.
+			return minValue + (int)((((float)(lb.X - rangeRect.Left) / (float)(rangeRect.Right - rangeRect.Left)) * (maxValue - minValue + 1)));
 		}
 
 		private int getPosFromValue(int _value)
