@@ -758,7 +758,7 @@ namespace OpenSaveLibrary
                     break;
 
                 case Keys.Return:
-                    shrink();
+                    startshrink();
                     break;
 
                 default:

@@ -52,17 +52,21 @@ namespace OpenSaveLibrary.Tests
 			}
 		}
 
-		[Fact]
-		public void KeysStepToggleAndCloseTheExpandedPopup()
+		[Theory]
+		[InlineData(Button3State.PopupRenderingModes.Blocking)]
+		[InlineData(Button3State.PopupRenderingModes.Nonblocking)]
+		public void KeysStepToggleAndCloseTheExpandedPopup(Button3State.PopupRenderingModes mode)
 		{
 			Button3State button = new Button3State();
 			button.Behaviour = Button3State.behaviour.OPEN_WITH_RIGHTMOUSE;
+			button.PopupRenderingMode = mode;
 			using (Ui.Show(button))
 			{
 				Ui.Key(button, Keys.Right);
 				Assert.Equal(Button3State.states.NOCHANGE_STATE, button.State);
 
 				Ui.Press(button.ToolTipControlReference, 1, 1, MouseButtons.Right);
+				Assert.True(Ui.Until(() => button.Width == 16 + 25 * 8));
 				Ui.Key(button, Keys.Right);
 				Assert.Equal(Button3State.states.ON_STATE, button.State);
 				Ui.Key(button, Keys.Right);
@@ -72,7 +76,8 @@ namespace OpenSaveLibrary.Tests
 				Ui.Key(button, Keys.Space);
 				Assert.Equal(Button3State.states.OFF_STATE, button.State);
 				Ui.Key(button, Keys.Return);
-				Assert.Equal(16, button.Width);
+				Assert.True(Ui.Until(() => button.Width == 16));
+				Assert.Equal(16, button.Height);
 			}
 		}
 	}
