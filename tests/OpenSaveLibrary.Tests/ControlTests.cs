@@ -162,7 +162,9 @@ namespace OpenSaveLibrary.Tests
 			list.GotFocus += delegate { focused++; };
 			using (Ui.Show(list))
 			{
-				Ui.Call(list, "OnGotFocus", EventArgs.Empty);
+				Assert.True(list.Focus());
+				Application.DoEvents();
+				Assert.True(list.Focused);
 				Assert.Equal(0, focused);
 			}
 		}
