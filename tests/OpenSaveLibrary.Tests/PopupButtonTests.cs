@@ -7,6 +7,14 @@ namespace OpenSaveLibrary.Tests
 {
 	public class Button3StateTests
 	{
+		static Button3State RightMouseButton(Button3State.PopupRenderingModes mode)
+		{
+			Button3State button = new Button3State();
+			button.Behaviour = Button3State.behaviour.OPEN_WITH_RIGHTMOUSE;
+			button.PopupRenderingMode = mode;
+			return button;
+		}
+
 		[Fact]
 		public void ALeftClickStepsTheStateAndShowsItsImage()
 		{
@@ -37,9 +45,7 @@ namespace OpenSaveLibrary.Tests
 		[InlineData(Button3State.PopupRenderingModes.Nonblocking)]
 		public void ARightClickExpandsAndTheNextShrinks(Button3State.PopupRenderingModes mode)
 		{
-			Button3State button = new Button3State();
-			button.Behaviour = Button3State.behaviour.OPEN_WITH_RIGHTMOUSE;
-			button.PopupRenderingMode = mode;
+			Button3State button = RightMouseButton(mode);
 			using (Ui.Show(button))
 			{
 				Ui.Press(button.ToolTipControlReference, 1, 1, MouseButtons.Right);
@@ -57,9 +63,7 @@ namespace OpenSaveLibrary.Tests
 		[InlineData(Button3State.PopupRenderingModes.Nonblocking)]
 		public void KeysStepToggleAndCloseTheExpandedPopup(Button3State.PopupRenderingModes mode)
 		{
-			Button3State button = new Button3State();
-			button.Behaviour = Button3State.behaviour.OPEN_WITH_RIGHTMOUSE;
-			button.PopupRenderingMode = mode;
+			Button3State button = RightMouseButton(mode);
 			using (Ui.Show(button))
 			{
 				Ui.Key(button, Keys.Right);

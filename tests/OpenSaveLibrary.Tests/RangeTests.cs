@@ -12,11 +12,6 @@ namespace OpenSaveLibrary.Tests
 			return selector.Controls.OfType<LimitBand>().OrderBy(b => b.X).ToArray();
 		}
 
-		static void Move(Control selector, int x)
-		{
-			Ui.Call(selector, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, x, 50, 0));
-		}
-
 		[Fact]
 		public void ClicksOnTheBarAddBandsUpToMaxBands()
 		{
@@ -45,7 +40,7 @@ namespace OpenSaveLibrary.Tests
 				Ui.Click(selector, 60, 50);
 				Ui.Click(selector, 120, 50);
 				Ui.Press(selector, 61, 50);
-				Move(selector, 200);
+				Ui.Move(selector, 200, 50);
 				Ui.Release(selector, 200, 50);
 				Assert.Equal(new[] { 120, expected }.OrderBy(x => x), Bands(selector).Select(b => b.X));
 			}
@@ -121,7 +116,7 @@ namespace OpenSaveLibrary.Tests
 			using (Ui.Show(selector))
 			{
 				Ui.Press(selector, 145, 60);
-				Ui.Call(selector, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, 184, 60, 0));
+				Ui.Move(selector, 184, 60);
 				Ui.Release(selector, 184, 60);
 				Assert.Equal(new[] { 1.5m, 2.5m }, new[] { selector.LowBound, selector.HighBound });
 			}

@@ -35,6 +35,11 @@ namespace OpenSaveLibrary.Tests
 			Call(control, "OnMouseDown", new MouseEventArgs(button, 1, x, y, 0));
 		}
 
+		public static void Move(Control control, int x, int y)
+		{
+			Call(control, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, x, y, 0));
+		}
+
 		public static void Release(Control control, int x, int y)
 		{
 			Call(control, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
