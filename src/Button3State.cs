@@ -522,12 +522,13 @@ namespace OpenSaveLibrary
             BringToFront();
             Parent.Invalidate();     
             // check whether popup window shall be shown
-            if (!expanded && sender == button)
+            bool open = expanded || currentAnimationMode == AnimationModes.Expanding;
+            if (!open && sender == button)
             {
                 if (currentBehaviour == behaviour.OPEN_WITH_MOUSEOVER)
                     showTimer.Start();
             }
-            else if (expanded)
+            else if (open)
             {
                 hideTimer.Stop();
             }
@@ -601,6 +602,9 @@ namespace OpenSaveLibrary
 #if(NONBLOCKING_RENDERING)
             if (popupRenderingMode == PopupRenderingModes.Nonblocking)
             {
+                // return immediately if part is already collapsed
+                if (!expanded && currentAnimationMode != AnimationModes.Expanding)
+                    return;
                 currentAnimationMode = AnimationModes.Shrinking;
                 animationTimer.Start();
             }
@@ -639,7 +643,7 @@ namespace OpenSaveLibrary
                 Rectangle stemBottomRect = new Rectangle(Location.X, Location.Y + this.Height - 4, Width, 4);
                 Rectangle bounds = Bounds;
                 bounds.Width -= 8;
-                if(animationStepCounter <= 7)
+                if(animationStepCounter <= 12)
                     bounds.Height -= 4;
                 animationStepCounter--;
                 if(animationStepCounter == 0)
@@ -654,7 +658,7 @@ namespace OpenSaveLibrary
                 Parent.Invalidate(stemBottomRect, true);
                 stemRightRect.X -= 8;
                 stemBottomRect.Width -= 8;
-                if (animationStepCounter < 7)
+                if (animationStepCounter < 12)
                 {
                     stemRightRect.Height -= 4;
                     stemBottomRect.Y -= 4;
@@ -666,7 +670,7 @@ namespace OpenSaveLibrary
                 BorderStyle = BorderStyle.FixedSingle;
                 Rectangle bounds = Bounds;
                 bounds.Width += 8;
-                if (animationStepCounter < 7)
+                if (animationStepCounter < 12)
                     bounds.Height += 4;
                 Bounds = bounds;
                 Invalidate(true);
@@ -726,6 +730,13 @@ namespace OpenSaveLibrary
         }
         #endregion
         #region keyboard control
+        protected override bool IsInputKey(Keys keyData)
+        {
+            // the expanded popup handles these keys itself in OnKeyDown
+            if (expanded && (keyData == Keys.Right || keyData == Keys.Left || keyData == Keys.Return))
+                return true;
+            return base.IsInputKey(keyData);
+        }
         protected override void OnKeyDown(KeyEventArgs e)
         {
             // check, if part is already collapsed

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
@@ -51,10 +52,30 @@ namespace OpenSaveLibrary.Tests
 				Ui.Press(button.ToolTipControlReference, 1, 1, MouseButtons.Right);
 				// Nonblocking leaves the animation to the timer.
 				Assert.Equal(mode == Button3State.PopupRenderingModes.Blocking, button.Width > 16);
-				Assert.True(Ui.Until(() => button.Width == 16 + 25 * 8));
+				Assert.True(Ui.Until(() => button.Size == new Size(216, 64)));
 				Ui.Press(button.ToolTipControlReference, 1, 1, MouseButtons.Right);
 				Assert.True(Ui.Until(() => button.Width == 16));
 				Assert.Equal(16, button.Height);
+			}
+		}
+
+		[Fact]
+		public void ThePointerPassingOrRestingKeepsTheNonblockingPopupAsItIs()
+		{
+			Button3State button = RightMouseButton(Button3State.PopupRenderingModes.Nonblocking);
+			using (Ui.Show(button))
+			{
+				MultiStateButton main = button.ToolTipControlReference;
+				Ui.Call(main, "OnMouseEnter", EventArgs.Empty);
+				Ui.Call(main, "OnMouseLeave", EventArgs.Empty);
+				Assert.False(Ui.Until(() => button.Size != new Size(16, 16), 0.6));
+
+				// Mono sends a leave and an enter as the popup grows under the resting pointer.
+				Ui.Press(main, 1, 1, MouseButtons.Right);
+				Ui.Call(main, "OnMouseLeave", EventArgs.Empty);
+				Ui.Call(main, "OnMouseEnter", EventArgs.Empty);
+				Assert.True(Ui.Until(() => button.Width == 216));
+				Assert.False(Ui.Until(() => button.Width != 216, 0.6));
 			}
 		}
 
@@ -64,7 +85,9 @@ namespace OpenSaveLibrary.Tests
 		public void KeysStepToggleAndCloseTheExpandedPopup(Button3State.PopupRenderingModes mode)
 		{
 			Button3State button = RightMouseButton(mode);
-			using (Ui.Show(button))
+			TextBox other = new TextBox();
+			other.Top = 100;
+			using (Ui.Show(other, button))
 			{
 				Ui.Key(button, Keys.Right);
 				Assert.Equal(Button3State.states.NOCHANGE_STATE, button.State);

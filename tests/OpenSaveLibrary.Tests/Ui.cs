@@ -51,9 +51,15 @@ namespace OpenSaveLibrary.Tests
 			Release(control, x, y);
 		}
 
+		/// <summary>
+		/// A key press as the message loop hands it on: preprocessed first, where the form takes
+		/// dialog keys such as the arrows to move the focus, then sent to the control unless used up.
+		/// </summary>
 		public static void Key(Control control, Keys key)
 		{
-			Call(control, "OnKeyDown", new KeyEventArgs(key));
+			Message down = Message.Create(control.Handle, 0x100, (IntPtr)key, IntPtr.Zero);
+			if (control.PreProcessControlMessage(ref down) != PreProcessControlState.MessageProcessed)
+				Call(control, "WndProc", down);
 		}
 
 		public static Bitmap Square(Color color, int size = 16)
@@ -74,9 +80,9 @@ namespace OpenSaveLibrary.Tests
 		}
 
 		/// <summary>Runs the form's message loop until the condition holds, five seconds at most.</summary>
-		public static bool Until(Func<bool> condition)
+		public static bool Until(Func<bool> condition, double seconds = 5)
 		{
-			DateTime end = DateTime.Now.AddSeconds(5);
+			DateTime end = DateTime.Now.AddSeconds(seconds);
 			while (!condition() && DateTime.Now < end)
 			{
 				Application.DoEvents();
