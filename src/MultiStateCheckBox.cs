@@ -110,9 +110,7 @@ namespace OpenSaveLibrary
 				- ((SelectFormItems.Count + 1) * selectFormBorder);
 			width /= SelectFormItems.Count;
 
-			// The x position starts from this control's Left rather than 0, so the items shift
-			// right within the form by that amount.
-			int nextXPos = this.Left + SelectFormBorder;
+			int nextXPos = SelectFormBorder;
 
 			foreach(SelectFormItem item in SelectFormItems)
 			{

@@ -574,7 +574,7 @@ namespace OpenSaveLibrary
                 {
                     if (gradientBackground)
                     {
-                        LinearGradientBrush gradz = new LinearGradientBrush(backgroundImageRect, gradientBottomColor, gradientTopColor, LinearGradientMode.Vertical);
+                        LinearGradientBrush gradz = new LinearGradientBrush(backgroundImageRect, gradientTopColor, gradientBottomColor, LinearGradientMode.Vertical);
                         e.Graphics.FillRectangle(gradz, backgroundImageRect);  
                         gradz.Dispose();
                     }

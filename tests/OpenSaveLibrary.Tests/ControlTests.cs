@@ -1,6 +1,8 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 
@@ -36,6 +38,33 @@ namespace OpenSaveLibrary.Tests
 				{
 					Ui.Call(picture, "OnClick", EventArgs.Empty);
 					Assert.Equal(expected.ToArgb(), ((Bitmap)picture.Image).GetPixel(8, 8).ToArgb());
+				}
+			}
+		}
+
+		[Fact]
+		public void MultiStateCheckBoxListsItsItemsInsideTheSelectFormOnHover()
+		{
+			MultiStateCheckBox box = new MultiStateCheckBox();
+			box.Left = 300;
+			box.SelectFormImages.Images.Add(Ui.Square(Color.Red));
+			box.SelectFormImages.Images.Add(Ui.Square(Color.Blue));
+			box.SelectFormItems.Add(new SelectFormItem(0, "red"));
+			box.SelectFormItems.Add(new SelectFormItem(1, "blue"));
+			using (Ui.Show(box))
+			{
+				Ui.Call(box.Controls[0], "OnMouseHover", EventArgs.Empty);
+				using (Form select = (Form)typeof(MultiStateCheckBox).GetField("selectForm", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(box))
+				{
+					Assert.True(select.Visible);
+					Control[] items = select.Controls.Cast<Control>().ToArray();
+					Assert.Equal(new[] { Color.Red.ToArgb(), Color.Blue.ToArgb() },
+						new[] { items[0], items[2] }.Select(p => ((Bitmap)((PictureBox)p).Image).GetPixel(8, 8).ToArgb()));
+					Assert.Equal(new[] { "red", "blue" }, new[] { items[1].Text, items[3].Text });
+					for (int i = 0; i < items.Length; i++)
+					{
+						Assert.InRange(items[i].Left, i == 0 ? 0 : items[i - 1].Right, select.ClientSize.Width - 16);
+					}
 				}
 			}
 		}
@@ -83,6 +112,22 @@ namespace OpenSaveLibrary.Tests
 			bar.CurrentValue = -5;
 			Assert.Equal(0, bar.CurrentValue);
 			Assert.Equal(2, changes);
+		}
+
+		[Fact]
+		public void VolumeTrackBarPaintsItsGradientFromTopToBottomColor()
+		{
+			VolumeTrackBar bar = new VolumeTrackBar();
+			bar.GradientBackground = true;
+			bar.GradientTopColor = Color.Red;
+			bar.GradientBottomColor = Color.Blue;
+			using (Ui.Show(bar))
+			{
+				Bitmap painted = Ui.Paint(bar);
+				Color top = painted.GetPixel(3, 1), bottom = painted.GetPixel(3, bar.Height - 2);
+				Assert.True(top.R > 200 && top.B < 55, top.ToString());
+				Assert.True(bottom.B > 200 && bottom.R < 55, bottom.ToString());
+			}
 		}
 
 		[Fact]
