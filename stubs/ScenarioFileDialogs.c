@@ -147,13 +147,14 @@ int showSaveFileDialog(int handle_owner, const wchar16 *commentToDisplay, const 
 	snprintf(prompt, sizeof prompt, "%s [y/n, e = %s]: ", checkbox, edit);
 	while ((line = ask("File name: ")) && *line) {
 		char *name = strdup(line);
-		wchar16 *file = to_utf16(name), *comment;
+		wchar16 *file = to_utf16(name), *comment, *shown = NULL;
 		struct stat st;
 		int checked = checkBoxStartValue;
 		if (stat(name, &st) == 0) {
-			free(stored_comment(ocb, header, file));
+			shown = stored_comment(ocb, header, file);
 			if (access(name, W_OK) != 0 || !(st.st_mode & 0222)) {
 				show("", readOnlyWarningText);
+				free(shown);
 				free(file);
 				free(name);
 				continue;
@@ -175,10 +176,11 @@ int showSaveFileDialog(int handle_owner, const wchar16 *commentToDisplay, const 
 			if (checked)
 				savemenubuttoncallback(check);
 			filenamecallback(file);
-			commentcallback(comment ? comment : commentToDisplay);
+			commentcallback(comment ? comment : shown ? shown : commentToDisplay);
 			result = 1;
 		}
 		free(comment);
+		free(shown);
 		free(file);
 		free(name);
 		if (result)

@@ -92,6 +92,16 @@ namespace OpenSaveLibrary.Tests
 		}
 
 		[Fact]
+		public void SaveOverAScenarioKeepsTheCommentItShows()
+		{
+			string scenario = Scenarios.Write(Path.Combine(folder, "s.sce"), "stored\tcomment");
+			Answer(scenario, "", "");
+			ScenarioSaveDialog dialog = new ScenarioSaveDialog(IntPtr.Zero);
+			Assert.Equal(DialogResult.OK, dialog.ShowDialog());
+			Assert.Equal("stored\tcomment", dialog.Comment);
+		}
+
+		[Fact]
 		public void SaveStaysOpenUntilOKClickedAcceptsAName()
 		{
 			string refused = Path.Combine(folder, "refused.sce"), accepted = Path.Combine(folder, "accepted.sce");
