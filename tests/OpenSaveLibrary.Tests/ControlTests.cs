@@ -153,7 +153,7 @@ namespace OpenSaveLibrary.Tests
 			using (Ui.Show(bar))
 			{
 				Control handle = bar.Controls[0];
-				Action<Keys> key = k => Ui.Call(handle, "WndProc", Message.Create(handle.Handle, 0x100, (IntPtr)k, IntPtr.Zero));
+				Action<Keys> key = k => Ui.Key(handle, k);
 				key(Keys.Up);
 				Assert.Equal(6, bar.CurrentValue);
 				key(Keys.Down);

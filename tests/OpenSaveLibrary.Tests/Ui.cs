@@ -79,7 +79,7 @@ namespace OpenSaveLibrary.Tests
 			return bitmap;
 		}
 
-		/// <summary>Runs the form's message loop until the condition holds, five seconds at most.</summary>
+		/// <summary>Runs the form's message loop until the condition holds, for the given seconds at most.</summary>
 		public static bool Until(Func<bool> condition, double seconds = 5)
 		{
 			DateTime end = DateTime.Now.AddSeconds(seconds);
