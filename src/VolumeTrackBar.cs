@@ -575,7 +575,7 @@ namespace OpenSaveLibrary
                     if (gradientBackground)
                     {
                         LinearGradientBrush gradz = new LinearGradientBrush(backgroundImageRect, gradientTopColor, gradientBottomColor, LinearGradientMode.Vertical);
-                        e.Graphics.FillRectangle(gradz, backgroundImageRect);  
+                        graphx.FillRectangle(gradz, backgroundImageRect);  
                         gradz.Dispose();
                     }
 

@@ -114,15 +114,19 @@ namespace OpenSaveLibrary.Tests
 			Assert.Equal(2, changes);
 		}
 
-		[Fact]
-		public void VolumeTrackBarPaintsItsGradientFromTopToBottomColor()
+		[Theory]
+		[InlineData(false)]
+		[InlineData(true)]
+		public void VolumeTrackBarPaintsItsGradientFromTopToBottomColor(bool doubleBuffered)
 		{
 			VolumeTrackBar bar = new VolumeTrackBar();
 			bar.GradientBackground = true;
 			bar.GradientTopColor = Color.Red;
 			bar.GradientBottomColor = Color.Blue;
+			bar.DoubleBufferRenderingMode = doubleBuffered;
 			using (Ui.Show(bar))
 			{
+				Ui.Paint(bar);
 				Bitmap painted = Ui.Paint(bar);
 				Color top = painted.GetPixel(3, 1), bottom = painted.GetPixel(3, bar.Height - 2);
 				Assert.True(top.R > 200 && top.B < 55, top.ToString());
