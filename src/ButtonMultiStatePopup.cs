@@ -82,7 +82,7 @@ namespace OpenSaveLibrary
 
 		MultiStateButton[] buttons = new MultiStateButton[MAX_STATES]; // The little buttons for the popup-window
 
-		string[] buttonTexts = new string[10];
+		string[] buttonTexts = new string[MAX_STATES];
 
 		Rectangle[] textLayoutRectangles = new Rectangle[MAX_STATES];
 
@@ -385,7 +385,7 @@ namespace OpenSaveLibrary
 		private void toggleState()
 		{
 			int tmp = state+1;
-			if(tmp == numStates) tmp = 0;
+			if(tmp >= numStates) tmp = 0;
 			setState(tmp);
 			this.Invalidate();
 		}

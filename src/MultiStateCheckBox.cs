@@ -81,11 +81,13 @@ namespace OpenSaveLibrary
 			thePicture.Visible = true;
 			thePicture.Click += new EventHandler(OnClickPicture);
 			thePicture.MouseHover += new EventHandler(OnMouseHoverPicture);
+			thePicture.MouseLeave += new EventHandler(OnMouseLeavePicture);
 			this.Controls.Add(thePicture);
 
 			selectForm = new Form();
 			selectForm.Size = new Size(DEFAULT_SEL_FORM_WIDTH, DEFAULT_SEL_FORM_HEIGHT);
 			selectForm.FormBorderStyle = System.Windows.Forms.FormBorderStyle.None;
+			selectForm.StartPosition = FormStartPosition.Manual;
 			selectForm.Visible = false;
 			selectForm.BackColor = Color.FromKnownColor(KnownColor.FloralWhite);
 
@@ -98,6 +100,8 @@ namespace OpenSaveLibrary
 			if(SelectFormItems.Count == 0)
 				return;
 
+			while(selectForm.Controls.Count > 0)
+				selectForm.Controls[0].Dispose();
 			selectForm.Controls.Clear();
 
 			// The form is one icon row high, with a border above and below; for example a border
@@ -138,20 +142,20 @@ namespace OpenSaveLibrary
 
 		protected void OnClickPicture(object sender, System.EventArgs e)
 		{
-			// The state starts at -1, so the first click shows image 0; with no items the modulo
-			// divides by zero.
+			// The state starts at -1, so the first click shows the first item's image; with no
+			// items a click does nothing.
+			if(SelectFormItems.Count == 0)
+				return;
 			state = (state + 1) % SelectFormItems.Count;
 
-			// The image is chosen by the state counter rather than by an item's ImageIndex, so the
-			// image list order has to match the item order.
-			thePicture.Image = (Bitmap) selectFormImages.Images[state];
+			thePicture.Image = (Bitmap) selectFormImages.Images[((SelectFormItem) SelectFormItems[state]).ImageIndex];
 			this.Invalidate(true);
 
 		}
 
 		protected void OnMouseHoverPicture(object sender, System.EventArgs e)
 		{
-			selectForm.Location = this.Location;
+			selectForm.Location = this.PointToScreen(new Point(0, this.Height));
 			
 			calculateSelectForm();
 
@@ -160,8 +164,14 @@ namespace OpenSaveLibrary
 			OnMouseHover(e);
 		}
 
+		protected void OnMouseLeavePicture(object sender, System.EventArgs e)
+		{
+			OnMouseLeave(e);
+		}
+
 		protected override void OnMouseLeave(System.EventArgs e)
 		{
+			selectForm.Hide();
 			base.OnMouseLeave (e); 
 		}
 	}

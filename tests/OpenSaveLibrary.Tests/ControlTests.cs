@@ -29,16 +29,19 @@ namespace OpenSaveLibrary.Tests
 			MultiStateCheckBox box = new MultiStateCheckBox();
 			box.SelectFormImages.Images.Add(Ui.Square(Color.Red));
 			box.SelectFormImages.Images.Add(Ui.Square(Color.Blue));
-			box.SelectFormItems.Add(new SelectFormItem(0, "red"));
 			box.SelectFormItems.Add(new SelectFormItem(1, "blue"));
-			using (Ui.Show(box))
+			box.SelectFormItems.Add(new SelectFormItem(0, "red"));
+			MultiStateCheckBox empty = new MultiStateCheckBox();
+			using (Ui.Show(box, empty))
 			{
 				PictureBox picture = (PictureBox)box.Controls[0];
-				foreach (Color expected in new[] { Color.Red, Color.Blue, Color.Red })
+				foreach (Color expected in new[] { Color.Blue, Color.Red, Color.Blue })
 				{
 					Ui.Call(picture, "OnClick", EventArgs.Empty);
 					Assert.Equal(expected.ToArgb(), ((Bitmap)picture.Image).GetPixel(8, 8).ToArgb());
 				}
+				Ui.Call(empty.Controls[0], "OnClick", EventArgs.Empty);
+				Assert.Null(((PictureBox)empty.Controls[0]).Image);
 			}
 		}
 
@@ -65,6 +68,9 @@ namespace OpenSaveLibrary.Tests
 					{
 						Assert.InRange(items[i].Left, i == 0 ? 0 : items[i - 1].Right, select.ClientSize.Width - 16);
 					}
+					Assert.Equal(box.PointToScreen(new Point(0, box.Height)), select.Location);
+					Ui.Call(box.Controls[0], "OnMouseLeave", EventArgs.Empty);
+					Assert.False(select.Visible);
 				}
 			}
 		}

@@ -127,6 +127,19 @@ namespace OpenSaveLibrary.Tests
 				Assert.Equal(0, popup.NumStates);
 				Assert.All(popup.Buttons, b => Assert.False(b.Visible));
 			}
+			ButtonMultiStatePopup.MAX_STATES = 12;
+			try
+			{
+				popup = new ButtonMultiStatePopup();
+				popup.NumStates = 12;
+				popup.ButtonTexts[11] = "last";
+				popup.State = 11;
+				Assert.Equal("last", popup.getSelectedStateText);
+			}
+			finally
+			{
+				ButtonMultiStatePopup.MAX_STATES = 10;
+			}
 		}
 
 		[Fact]
@@ -156,6 +169,10 @@ namespace OpenSaveLibrary.Tests
 			{
 				Ui.Click(popup.ToolTipControlReference);
 				Assert.Equal(1, popup.State);
+				Ui.Click(popup.ToolTipControlReference);
+				Assert.Equal(0, popup.State);
+				popup.State = 1;
+				popup.NumStates = 1;
 				Ui.Click(popup.ToolTipControlReference);
 				Assert.Equal(0, popup.State);
 				popup.AllowToggle = false;
