@@ -423,6 +423,7 @@ namespace OpenSaveLibrary
 			{
 				max = value;
 				CalculateLayout();
+				CurrentValue = currentValue;
 				updateView();
 			}
 			get
@@ -438,6 +439,7 @@ namespace OpenSaveLibrary
 			{
 				min = value;
 				CalculateLayout();
+				CurrentValue = currentValue;
 				updateView();
 			}
 			get
@@ -477,6 +479,11 @@ namespace OpenSaveLibrary
 				{
 					components.Dispose();
 				}
+				SimpleLinePen.Dispose();
+				doubleBufferedGrfx.Dispose();
+				doubleBufferedImage.Dispose();
+				if(transparentbgImage != null)
+					transparentbgImage.Dispose();
 			}
 			base.Dispose( disposing );
 		}
@@ -601,11 +608,11 @@ namespace OpenSaveLibrary
 					int bR = backgroundImageRect.Height,
 						i,
 						y;
-					// Draws max+1 lines spread over the full height, starting at y 0. Max 10 with
-					// height 60 gives a line every 6 px.
-					for (i = 0; i <= max; i++)
+					// Draws one line per value, max-min+1 lines spread over the full height, starting
+					// at y 0. Min 0 and max 10 with height 60 give a line every 6 px.
+					for (i = 0; i <= max-min; i++)
 					{
-						y = (int)(((float)i/(float)max)*(bR));
+						y = (int)(((float)i/(float)(max-min))*(bR));
 						graphx.DrawLine(Pens.Black, lb, y, rb, y);
 					}										
 				}
@@ -689,7 +696,7 @@ namespace OpenSaveLibrary
 		protected void OnSliderHandleButtonMouseDown(object sender, MouseEventArgs e)
 		{
 			if(e.Button != System.Windows.Forms.MouseButtons.Left) return;
-			OnMouseDown(e);
+			OnMouseDown(new MouseEventArgs(e.Button, e.Clicks, e.X + sliderHandleButton.Left, e.Y + sliderHandleButton.Top, e.Delta));
 		}
 		protected void OnSliderHandleButtonMouseUp(object sender, MouseEventArgs e)
 		{
@@ -786,7 +793,8 @@ namespace OpenSaveLibrary
 		/// <summary>
 		/// Splits the width in proportion: n sums the relative widths of the side areas shown, and
 		/// the track takes SLIDER_REL_WIDTH. With all three shown and width 70, the divisor is 7,
-		/// each area gets 2*70/7 = 20, and the track gets 70 - 60 = 10.
+		/// the ticks get 70/7 = 10, the range and value areas 2*70/7 = 20 each, and the track
+		/// gets 70 - 50 = 20.
 		/// </summary>
 		private void CalculateLayout()
 		{	
@@ -801,7 +809,7 @@ namespace OpenSaveLibrary
 			}
 			else
 			{
-				ticksRect.Width = RANGE_REL_WIDTH * Bounds.Width/(n+SLIDER_REL_WIDTH);
+				ticksRect.Width = TICKS_REL_WIDTH * Bounds.Width/(n+SLIDER_REL_WIDTH);
 				ticksRect.Height = ClientRectangle.Height;
 			
 				ticksRangeRect.Width = RANGE_REL_WIDTH * Bounds.Width/(n+SLIDER_REL_WIDTH);
@@ -923,7 +931,8 @@ namespace OpenSaveLibrary
 		{
 			// Measured from MaxValue's text only when the font changes, so a later MaxValue change
 			// is not re-measured.
-			minCurrentValueRectWidthToFitFont =(int) CreateGraphics().MeasureString(max.ToString(), currentValueFont).Width;
+			using (Graphics g = CreateGraphics())
+				minCurrentValueRectWidthToFitFont =(int) g.MeasureString(max.ToString(), currentValueFont).Width;
 			base.OnFontChanged (e);
 		}
 

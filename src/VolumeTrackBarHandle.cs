@@ -29,9 +29,9 @@ namespace OpenSaveLibrary
 
 		protected override void OnPaint(System.Windows.Forms.PaintEventArgs e)
 		{
-			ControlPaint.DrawButton(e.Graphics, Bounds, ButtonState.Flat);
+			ControlPaint.DrawButton(e.Graphics, ClientRectangle, ButtonState.Flat);
 			if (Focused)
-				ControlPaint.DrawFocusRectangle(e.Graphics, Bounds);
+				ControlPaint.DrawFocusRectangle(e.Graphics, ClientRectangle);
 						
 			base.OnPaint (e);
 		}
@@ -92,7 +92,7 @@ namespace OpenSaveLibrary
 					// The high word of WParam is the signed wheel delta; the arithmetic shift
 					// keeps its sign. Each wheel message is one big step, with positive meaning
 					// Up.
-					if (m.WParam.ToInt32()>>16 > 0)
+					if ((int)m.WParam.ToInt64()>>16 > 0)
 					{
 						if (Up != null)
 							Up(true);

@@ -150,6 +150,8 @@ namespace OpenSaveLibrary.Tests
 				Assert.Equal(10, bar.CurrentValue);
 				Ui.Click(bar, 10, 30);
 				Assert.Equal(5, bar.CurrentValue);
+				Ui.Click(bar.Controls[0], 3, 6);
+				Assert.Equal(5, bar.CurrentValue);
 				Ui.Click(bar, 10, 59);
 				Assert.Equal(0, bar.CurrentValue);
 			}
@@ -174,6 +176,8 @@ namespace OpenSaveLibrary.Tests
 				Assert.Equal(10, bar.CurrentValue);
 				key(Keys.PageDown);
 				Assert.Equal(5, bar.CurrentValue);
+				Ui.Call(handle, "WndProc", Message.Create(handle.Handle, 0x20A, new IntPtr(0xFF880000L), IntPtr.Zero));
+				Assert.Equal(0, bar.CurrentValue);
 			}
 		}
 
@@ -186,6 +190,9 @@ namespace OpenSaveLibrary.Tests
 			bar.MaxValue = 20;
 			Assert.Equal(5, bar.CurrentValue);
 			Assert.Equal(36, bar.Controls[0].Top);
+			bar.MaxValue = 4;
+			Assert.Equal(4, bar.CurrentValue);
+			Assert.Equal(0, bar.Controls[0].Top);
 		}
 
 		[Fact]
