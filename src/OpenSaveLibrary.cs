@@ -87,23 +87,24 @@ namespace OpenSaveLibrary {
         private String UnzipCommentProc(String s){
             Console.WriteLine("got request to extract comment from file: " + s + " from DLL library function");
             string _comment = "";
+            bool m_bDeleteTemp = false;
+            string scenefilepath = s;
+            ZipInputStream zis = null;
             try{
                 if (Simbox.Client.SimboxManager.IsSimStoreScenario(s)) {
                     Simbox.Client.SimboxManager.LoadCommentDirect(s, ref _comment);
                 } else {
 
-                    bool m_bDeleteTemp = false;
-                    string scenefilepath = s;
                     // Files ending in ".esce" are decrypted to a temporary file first, and the zip
                     // is then read from that plain copy.
                     if (s.ToLower().EndsWith(".esce")) {
                         CryptoAdapterNS.CryptoAdapter m_cryptoAdapter = new CryptoAdapterNS.CryptoAdapter();
-                        m_bDeleteTemp = true;
                         scenefilepath = Path.GetTempFileName();
+                        m_bDeleteTemp = true;
                         m_cryptoAdapter.decrypt(s, scenefilepath);
                     }
 
-                    ZipInputStream zis = new ZipInputStream (File.OpenRead (scenefilepath));
+                    zis = new ZipInputStream (File.OpenRead (scenefilepath));
                     ZipEntry entry;
                     while ((entry = zis.GetNextEntry()) != null) {
                         Console.WriteLine(entry.Name);
@@ -112,24 +113,26 @@ namespace OpenSaveLibrary {
                         // added to the comment.
                         if (entry.Name.Equals(COMMENT_FILE_NAME)) {
                             Console.WriteLine("comment:"+_comment);
-                            // Reads in 2048 byte blocks until Read returns zero. Each block is
-                            // decoded on its own, so with a multi-byte encoding a character split
-                            // across two blocks would not decode correctly.
+                            Decoder decoder = encoding.GetDecoder();
+                            // Reads in 2048 byte blocks until Read returns zero. One decoder reads
+                            // them all, so a character split across two blocks is carried over.
                             while(true) {
                                 byte[] buf = new byte[2048];
                                 int size = zis.Read (buf, 0, buf.Length);
                                 if (size<=0) break;
-                                _comment+=encoding.GetString (buf,0,size);
+                                char[] chars = new char[encoding.GetMaxCharCount (size)];
+                                _comment+=new String (chars,0,decoder.GetChars (buf,0,size,chars,0));
                             }
                         }
                     }
-                    zis.Close ();
-
-                    if (m_bDeleteTemp) {
-                        File.Delete(scenefilepath);
-                    }
                 }
             } catch(Exception){}
+            finally {
+                if (zis != null) zis.Close ();
+                if (m_bDeleteTemp) {
+                    File.Delete(scenefilepath);
+                }
+            }
 
             StringBuilder sb = new StringBuilder ();
             for (int i = 0; i < _comment.Length; i++) {
@@ -260,41 +263,45 @@ namespace OpenSaveLibrary {
 
         private String UnzipCommentProc(String s){
             string _comment = "";
+            bool m_bDeleteTemp = false;
+            string scenefilepath = s;
+            ZipInputStream zis = null;
             
             try{
                 if (Simbox.Client.SimboxManager.IsSimStoreScenario(s)) {
                     Simbox.Client.SimboxManager.LoadCommentDirect(s, ref _comment);
                 } else {
-                    bool m_bDeleteTemp = false;
-                    string scenefilepath = s;
                     if (s.ToLower().EndsWith(".esce")) {
                         CryptoAdapterNS.CryptoAdapter m_cryptoAdapter = new CryptoAdapterNS.CryptoAdapter();
-                        m_bDeleteTemp = true;
                         scenefilepath = Path.GetTempFileName();
+                        m_bDeleteTemp = true;
                         m_cryptoAdapter.decrypt(s, scenefilepath);
                     }
 
-                    ZipInputStream zis = new ZipInputStream (File.OpenRead (scenefilepath));
+                    zis = new ZipInputStream (File.OpenRead (scenefilepath));
                     ZipEntry entry;
                     while ((entry = zis.GetNextEntry()) != null) {
                         Console.WriteLine(entry.Name);
                         if (entry.Name.Equals(COMMENT_FILE_NAME)) {
                             Console.WriteLine("comment:"+_comment);
+                            Decoder decoder = encoding.GetDecoder();
                             while(true) {
                                 byte[] buf = new byte[2048];
                                 int size = zis.Read (buf, 0, buf.Length);
                                 if (size<=0) break;
-                                _comment+=encoding.GetString (buf,0,size);
+                                char[] chars = new char[encoding.GetMaxCharCount (size)];
+                                _comment+=new String (chars,0,decoder.GetChars (buf,0,size,chars,0));
                             }
                         }
                     }
-                    zis.Close ();
-
-                    if (m_bDeleteTemp) {
-                        File.Delete(scenefilepath);
-                    }
                 }
             } catch(Exception){Console.WriteLine("Not a .sce file");}
+            finally {
+                if (zis != null) zis.Close ();
+                if (m_bDeleteTemp) {
+                    File.Delete(scenefilepath);
+                }
+            }
             StringBuilder sb = new StringBuilder ();
             for (int i = 0; i < _comment.Length; i++) {
                 if ((_comment [i] != '\r') && (_comment [i] != '\n')) {

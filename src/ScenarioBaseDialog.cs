@@ -184,24 +184,25 @@ namespace OpenSaveLibrary
 			Console.WriteLine("got request to extract comment from file: " + s + " from DLL library function");
 			
 			string comment = "";
+			// check for encrypted file, handle transparently for user
+			bool encrypted = false;
+			string tempFile = s;	// decryption is performed on a copy of the original file
+			ZipInputStream zipInputStream = null;
 			
 			try
 			{
-				// check for encrypted file, handle transparently for user
-				bool encrypted = false;
-				string tempFile = s;	// decryption is performed on a copy of the original file
 				// Files ending in .esce are decrypted into a temporary file first, and only that
 				// copy is read.
 				if(s.ToLower().EndsWith(".esce"))
 				{
 					// decrypt our scenario so that we can work with it
 					CryptoAdapter ca = new CryptoAdapter();
-					encrypted = true;
 					tempFile = System.IO.Path.GetTempFileName();
+					encrypted = true;
 					ca.decrypt(s, tempFile);
 				}
 
-				ZipInputStream zipInputStream = new ZipInputStream(File.OpenRead(tempFile));
+				zipInputStream = new ZipInputStream(File.OpenRead(tempFile));
 				
 				ZipEntry zipEntry;
 				while((zipEntry = zipInputStream.GetNextEntry()) != null)
@@ -212,6 +213,9 @@ namespace OpenSaveLibrary
 					if(zipEntry.Name.Equals(COMMENT_FILE_NAME))
 					{
 						Console.WriteLine("comment:" + comment);
+						// One decoder reads every chunk, so a character split across two chunks
+						// is carried over.
+						Decoder decoder = encoding.GetDecoder();
 
 						while(true)
 						{
@@ -219,18 +223,22 @@ namespace OpenSaveLibrary
 							int read = zipInputStream.Read(data, 0, data.Length);
 							if(read <= 0)
 								break;
-							comment += encoding.GetString(data, 0, read);
+							char[] chars = new char[encoding.GetMaxCharCount(read)];
+							comment += new string(chars, 0, decoder.GetChars(data, 0, read, chars, 0));
 						}
 					}
 				}
-				zipInputStream.Close();
-
-				if(encrypted)
-					File.Delete(tempFile);
 			}
 			catch(Exception e)
 			{
 				e.ToString();
+			}
+			finally
+			{
+				if(zipInputStream != null)
+					zipInputStream.Close();
+				if(encrypted)
+					File.Delete(tempFile);
 			}
 
 			StringBuilder sanitized = new StringBuilder();
