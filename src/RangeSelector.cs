@@ -298,7 +298,7 @@ namespace OpenSaveLibrary
 				if(draggedBand == null)
 				{
 					// Once MaxBands bands exist, a click on an empty spot adds nothing.
-					if(_maxBands != -1 && limits.Count == _maxBands)
+					if(_maxBands != -1 && limits.Count >= _maxBands)
 						return;
 	
 					LimitBand lb = new LimitBand(e.X);
@@ -438,6 +438,7 @@ namespace OpenSaveLibrary
 				limits.Remove(lb);
 				limits.Sort();
 				this.Controls.Remove(lb);
+				lb.Dispose();
 				this.Invalidate(true);
 				if(limits.Count != 0)
 				{
@@ -552,9 +553,9 @@ namespace OpenSaveLibrary
 
 		private int getPosFromValue(int _value)
 		{
-			// This is the opposite of getValueFromCurrentPos, but it divides by max - min with no
-			// + 1, so the two mappings do not match exactly.
-			float relpos = (float)(_value - minValue) / (float)(maxValue - minValue);
+			// This is the opposite of getValueFromCurrentPos: a value maps to the left edge of its
+			// step, one of max - min + 1 equal steps.
+			float relpos = (float)(_value - minValue) / (float)(maxValue - minValue + 1);
 			Console.WriteLine("relpos=" + relpos.ToString());
 
 			return (int)(rangeRect.Left + relpos * rangeRect.Width);

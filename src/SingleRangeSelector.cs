@@ -175,6 +175,7 @@ namespace OpenSaveLibrary
                 // ranges before the band is moved.
                 left.Value = getNewValue( left, value );
                 left.X = getPosFromValue( left.Value );
+                Invalidate();
             }
         }
 
@@ -190,6 +191,7 @@ namespace OpenSaveLibrary
             { 
                 right.Value = getNewValue( right, value );
                 right.X = getPosFromValue( right.Value );
+                Invalidate();
             }
         }
 
@@ -341,13 +343,14 @@ namespace OpenSaveLibrary
 
             // The selection is placed in the first free gap: either before the first blocked
             // range, or between the first pair of ranges that do not touch, or after the last
-            // range. Each of these branches returns without calling Invalidate.
+            // range. Each of these branches repaints before it returns.
             if (first > Min)
             {
                 left.Value = Min;
                 right.Value = first;
                 left.X = getPosFromValue(left.Value);
                 right.X = getPosFromValue(right.Value);
+                this.Invalidate();
                 return;
             }
 
@@ -362,6 +365,7 @@ namespace OpenSaveLibrary
                     right.Value = second_x;
                     left.X = getPosFromValue(left.Value);
                     right.X = getPosFromValue(right.Value);
+                    this.Invalidate();
                     return;
                 }
             }
@@ -372,6 +376,7 @@ namespace OpenSaveLibrary
                 right.Value = Max;
                 left.X = getPosFromValue(left.Value);
                 right.X = getPosFromValue(right.Value);
+                this.Invalidate();
                 return;
             }
 
@@ -407,6 +412,7 @@ namespace OpenSaveLibrary
             float fSize = 8.25f;
             Graphics g = CreateGraphics();
 
+            BgTitleFont.Dispose();
             BgTitleFont = new Font(Font.FontFamily.Name, fSize);
             SizeF sf = g.MeasureString(Title, BgTitleFont);
             
@@ -416,6 +422,7 @@ namespace OpenSaveLibrary
             while (sf.Height < rangeRect.Height && sf.Width < rangeRect.Width)
             {
                 fSize++;
+                BgTitleFont.Dispose();
                 BgTitleFont = new Font(Font.FontFamily.Name, fSize);
                 sf = g.MeasureString(Title, BgTitleFont);
 
@@ -424,6 +431,7 @@ namespace OpenSaveLibrary
             }
 
             // The final font should be -1.
+            BgTitleFont.Dispose();
             BgTitleFont = new Font(Font.FontFamily.Name, fSize - 1);
 
             g.Dispose();
@@ -639,6 +647,7 @@ namespace OpenSaveLibrary
 
             b.Dispose();
             f.Dispose();
+            sfmt.Dispose();
 
             // Now fill in the invalid rangess.
             Brush _b = new SolidBrush(Color.FromArgb(100, Color.Red));
