@@ -338,12 +338,12 @@ namespace OpenSaveLibrary
             textFormatter.LineAlignment = StringAlignment.Center;
             borderPen = Pens.Black;
             // calculate text positions
-            onTextRect = new Rectangle(onButton.Location.X - 25, 2 * buttonHeight,
-                50 + onButton.Width, 30);
-            offTextRect = new Rectangle(offButton.Location.X - 25, 2 * buttonHeight,
-                50 + offButton.Width, 30);
-            noChangeTextRect = new Rectangle(noChangeButton.Location.X - 25, 2 * buttonHeight,
-                50 + noChangeButton.Width, 30);
+            onTextRect = new Rectangle(onButton.Location.X - MARGIN, 2 * buttonHeight,
+                2 * MARGIN + onButton.Width, 30);
+            offTextRect = new Rectangle(offButton.Location.X - MARGIN, 2 * buttonHeight,
+                2 * MARGIN + offButton.Width, 30);
+            noChangeTextRect = new Rectangle(noChangeButton.Location.X - MARGIN, 2 * buttonHeight,
+                2 * MARGIN + noChangeButton.Width, 30);
             descriptionTextRect = new Rectangle(button.Right, 0, 0, 20);
 
             // set initial state of multibutton
@@ -571,14 +571,14 @@ namespace OpenSaveLibrary
         #region popup animation
         private void expand()
         {
-            int expandxwidth = MARGIN;
+            int expandxwidth = 25;
             int expandxtimes = 8;
             int expandytimes = 4;
             int expandytimeshalf = 12;
             if(expandstyle == expandstyles.FAST)
             {
                 expandxwidth = 8;
-                expandxtimes = MARGIN;
+                expandxtimes = 25;
                 expandytimes = 12;
                 expandytimeshalf = 4;
             }
@@ -675,7 +675,7 @@ namespace OpenSaveLibrary
                 Bounds = bounds;
                 Invalidate(true);
                 animationStepCounter++;
-                if(animationStepCounter == MARGIN)
+                if(animationStepCounter == 25)
                 {
                     expanded = true;
                     animationTimer.Stop();
@@ -690,14 +690,14 @@ namespace OpenSaveLibrary
             // return immediately if part is already collapsed
             if (!expanded)
                 return;
-            int expandxwidth = MARGIN;
+            int expandxwidth = 25;
             int expandxtimes = 8;
             int expandytimes = 4;
             int expandytimeshalf = 12;
             if (expandstyle == expandstyles.FAST)
             {
                 expandxwidth = 8;
-                expandxtimes = MARGIN;
+                expandxtimes = 25;
                 expandytimes = 12;
                 expandytimeshalf = 4;
             }
