@@ -455,8 +455,8 @@ namespace OpenSaveLibrary
 		private void shrink()
 		{
 			if(!expanded) return;
-			Rectangle rect1 = new Rectangle(this.Location.X + this.Width - expandStepHorizontal, this.Location.Y,expandStepHorizontal,this.Height);
-			Rectangle rect2 = new Rectangle(this.Location.X, this.Location.Y + this.Height - expandStepVertical, this.Width, expandStepVertical);
+			Rectangle stemRightRect = new Rectangle(this.Location.X + this.Width - expandStepHorizontal, this.Location.Y,expandStepHorizontal,this.Height);
+			Rectangle stemBottomRect = new Rectangle(this.Location.X, this.Location.Y + this.Height - expandStepVertical, this.Width, expandStepVertical);
 			Rectangle parentRect = this.Bounds;
 			for(int i = numHorizontalExpandSteps-1; i >= 0; --i) {
 				parentRect.Width -= (int)(expandStepHorizontal*scaleX);
@@ -467,16 +467,16 @@ namespace OpenSaveLibrary
 				this.Invalidate(true);
 				if(this.Parent!=null)
 				{
-					this.Parent.Invalidate(rect1,true);
-					this.Parent.Invalidate(rect2,true);
+					this.Parent.Invalidate(stemRightRect,true);
+					this.Parent.Invalidate(stemBottomRect,true);
 				}
-				// rect1 is the vacated right column, moving one unscaled step left per pass. rect2
-				// is the bottom band, narrowing by the same step.
-				rect1.X -= expandStepHorizontal;
-				rect2.Width -= expandStepHorizontal;
+				// stemRightRect is the vacated right column, moving one unscaled step left per pass.
+				// stemBottomRect is the bottom band, narrowing by the same step.
+				stemRightRect.X -= expandStepHorizontal;
+				stemBottomRect.Width -= expandStepHorizontal;
 				if(i < numVerticalExpandSteps) {
-					rect1.Height -= expandStepVertical;
-					rect2.Y -= expandStepVertical;
+					stemRightRect.Height -= expandStepVertical;
+					stemBottomRect.Y -= expandStepVertical;
 				}
 			}
 			this.Width -= numHorizontalExpandSteps;
