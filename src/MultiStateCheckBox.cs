@@ -11,7 +11,7 @@ namespace OpenSaveLibrary
 	/// </summary>
 	public class MultiStateCheckBox : System.Windows.Forms.Panel
 	{
-		private int ICON_SIZE = 16;
+		private int ICON_SIZE = SMALL_ICON_SIZE;
 		private const int SMALL_ICON_SIZE = 16;
 		private const int LARGE_ICON_SIZE = 32;
 
@@ -148,7 +148,7 @@ namespace OpenSaveLibrary
 				return;
 			state = (state + 1) % SelectFormItems.Count;
 
-			thePicture.Image = (Bitmap) selectFormImages.Images[((SelectFormItem) SelectFormItems[state]).ImageIndex];
+			thePicture.Image = selectFormImages.Images[((SelectFormItem) SelectFormItems[state]).ImageIndex];
 			this.Invalidate(true);
 
 		}
