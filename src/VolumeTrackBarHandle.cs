@@ -10,12 +10,9 @@ namespace OpenSaveLibrary
 	public class VolumeTrackBarHandle : Button
 	{
 		
-		/// <summary>
-		/// Win32 message IDs in decimal: 0x020A, 0x0100 and 0x0101.
-		/// </summary>
-		const int WM_MOUSEWHEEL = 522;
-		const int WM_KEYDOWN = 256;
-		const int WM_KEYUP = 257;        
+		const int WM_MOUSEWHEEL = 0x020A;
+		const int WM_KEYDOWN = 0x0100;
+		const int WM_KEYUP = 0x0101;        
 		
 		public delegate void UpEvent(bool _bigstep);
 		public delegate void DownEvent(bool _bigstep);
