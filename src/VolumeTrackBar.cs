@@ -850,7 +850,7 @@ namespace OpenSaveLibrary
 				if (DisplayRange)
 				{
 					ticksRangeRect.X = 0;
-					ticksRangeRect.X = ClientRectangle.Y;
+					ticksRangeRect.Y = ClientRectangle.Y;
 				
 					ticksRect.X += ticksRangeRect.Width;
 
@@ -902,7 +902,7 @@ namespace OpenSaveLibrary
 				VolumeTrianglePoints[0].Y = backgroundImageRect.Y+vertVolMargin;
 			
 				VolumeTrianglePoints[1].X = backgroundImageRect.X+backgroundImageRect.Width-horVolMargin;
-				VolumeTrianglePoints[1].Y = backgroundImageRect.Y+vertVolMargin;;
+				VolumeTrianglePoints[1].Y = backgroundImageRect.Y+vertVolMargin;
 
 				VolumeTrianglePoints[2].X = backgroundImageRect.X+backgroundImageRect.Width-horVolMargin;
 				VolumeTrianglePoints[2].Y = backgroundImageRect.Y+backgroundImageRect.Height-vertVolMargin;
