@@ -543,14 +543,14 @@ namespace OpenSaveLibrary
 
                 if(fit)
                 {
-                    int highlimitX, lowliminitX;
+                    int highlimitX, lowlimitX;
                     highlimitX = getPosFromValue(high_limit);
-                    lowliminitX = getPosFromValue(low_limit);
+                    lowlimitX = getPosFromValue(low_limit);
                 
                     // The left band is positioned first, clamped at the low limit. The right band
                     // then follows at the fixed width unless it would pass the high limit, in
                     // which case both bands are pulled back so the right one sits on the limit.
-                    if( low_x_startmove + delta_x <= lowliminitX)
+                    if( low_x_startmove + delta_x <= lowlimitX)
                         left.Value = low_limit;
                     else
                         left.Value = getValueFromCurrentPos(low_x_startmove+delta_x);
@@ -898,7 +898,7 @@ namespace OpenSaveLibrary
             // Max 5, value 2.5 and a rangeRect 392 wide starting at 28 give 28 + 196 = 224. When
             // Max equals Min the float division is 0/0 and the cast result is not a usable
             // position.
-            float proportionf = (float)((float)(_value-minValue) / (float)(maxValue-minValue));
+            float proportionf = (float)(_value-minValue) / (float)(maxValue-minValue);
             
             return (int) (rangeRect.Left + (proportionf * rangeRect.Width));
         }
