@@ -380,7 +380,7 @@ namespace OpenSaveLibrary
 				theRectBrush.Dispose();
 
 				// paint disallowed ranges, if any
-				Brush blackBrush = new SolidBrush(Color.FromArgb(100, Color.Gray));
+				Brush grayBrush = new SolidBrush(Color.FromArgb(100, Color.Gray));
 				foreach(DecimalPair dp in disallowedRanges)
 				{
 					int left = getPosFromValue((int) dp.first);
@@ -388,10 +388,10 @@ namespace OpenSaveLibrary
 
 					Console.WriteLine("left="+left.ToString() + " right=" + right.ToString());
 
-					e.Graphics.FillRectangle(blackBrush, left, rangeRect.Top,
+					e.Graphics.FillRectangle(grayBrush, left, rangeRect.Top,
 						right - left, rangeRect.Height);
 				}
-				blackBrush.Dispose();
+				grayBrush.Dispose();
 			}
 		}
 
