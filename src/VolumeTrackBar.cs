@@ -609,10 +609,11 @@ namespace OpenSaveLibrary
 						i,
 						y;
 					// Draws one line per value, max-min+1 lines spread over the full height, starting
-					// at y 0. Min 0 and max 10 with height 60 give a line every 6 px.
+					// at y 0. Min 0 and max 10 with height 60 give a line every 6 px; a single value
+					// gives one line at y 0.
 					for (i = 0; i <= max-min; i++)
 					{
-						y = (int)(((float)i/(float)(max-min))*(bR));
+						y = (int)(((float)i/(float)Math.Max(max-min, 1))*(bR));
 						graphx.DrawLine(Pens.Black, lb, y, rb, y);
 					}										
 				}
