@@ -896,8 +896,9 @@ namespace OpenSaveLibrary
         {
             // Converts a value to a pixel offset by its proportion of Max - Min. Example: Min 0,
             // Max 5, value 2.5 and a rangeRect 392 wide starting at 28 give 28 + 196 = 224. When
-            // Max equals Min the float division is 0/0 and the cast result is not a usable
-            // position.
+            // Max equals Min every value sits at the left edge.
+            if(maxValue == minValue)
+                return rangeRect.Left;
             float proportionf = (float)(_value-minValue) / (float)(maxValue-minValue);
             
             return (int) (rangeRect.Left + (proportionf * rangeRect.Width));
