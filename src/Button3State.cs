@@ -571,24 +571,24 @@ namespace OpenSaveLibrary
         #region popup animation
         private void expand()
         {
-            int expandxwidth = 25;
-            int expandxtimes = 8;
-            int expandytimes = 4;
-            int expandytimeshalf = 12;
+            int numHorizontalExpandSteps = 25;
+            int expandStepHorizontal = 8;
+            int expandStepVertical = 4;
+            int numVerticalExpandSteps = 12;
             if(expandstyle == expandstyles.FAST)
             {
-                expandxwidth = 8;
-                expandxtimes = 25;
-                expandytimes = 12;
-                expandytimeshalf = 4;
+                numHorizontalExpandSteps = 8;
+                expandStepHorizontal = 25;
+                expandStepVertical = 12;
+                numVerticalExpandSteps = 4;
             }
             BorderStyle = BorderStyle.FixedSingle;
             Rectangle bounds = this.Bounds;
-            for (int i = 0; i < expandxwidth; i++)
+            for (int i = 0; i < numHorizontalExpandSteps; i++)
             {
-                bounds.Width += expandxtimes;
-                if (i < expandytimeshalf)
-                    bounds.Height += expandytimes;
+                bounds.Width += expandStepHorizontal;
+                if (i < numVerticalExpandSteps)
+                    bounds.Height += expandStepVertical;
                 Bounds = bounds;
                 Invalidate(true);
                 System.Threading.Thread.Sleep(2);
@@ -690,38 +690,38 @@ namespace OpenSaveLibrary
             // return immediately if part is already collapsed
             if (!expanded)
                 return;
-            int expandxwidth = 25;
-            int expandxtimes = 8;
-            int expandytimes = 4;
-            int expandytimeshalf = 12;
+            int numHorizontalExpandSteps = 25;
+            int expandStepHorizontal = 8;
+            int expandStepVertical = 4;
+            int numVerticalExpandSteps = 12;
             if (expandstyle == expandstyles.FAST)
             {
-                expandxwidth = 8;
-                expandxtimes = 25;
-                expandytimes = 12;
-                expandytimeshalf = 4;
+                numHorizontalExpandSteps = 8;
+                expandStepHorizontal = 25;
+                expandStepVertical = 12;
+                numVerticalExpandSteps = 4;
             }
-            Rectangle stemRightRect = new Rectangle(Location.X + Width - expandxtimes, 
-                Location.Y, expandxtimes, Height);
+            Rectangle stemRightRect = new Rectangle(Location.X + Width - expandStepHorizontal, 
+                Location.Y, expandStepHorizontal, Height);
             Rectangle stemBottomRect = new Rectangle(Location.X, 
-                Location.Y + Height - expandytimes, Width, expandytimes);
+                Location.Y + Height - expandStepVertical, Width, expandStepVertical);
 
             Rectangle bounds = Bounds;
-            for (int i = expandxwidth - 1; i >= 0; i--)
+            for (int i = numHorizontalExpandSteps - 1; i >= 0; i--)
             {
-                bounds.Width -= expandxtimes;
-                if(i < expandytimeshalf)
-                    bounds.Height -= expandytimes;
+                bounds.Width -= expandStepHorizontal;
+                if(i < numVerticalExpandSteps)
+                    bounds.Height -= expandStepVertical;
                 Bounds = bounds;
                 Invalidate(true);
                 Parent.Invalidate(stemRightRect, true);
                 Parent.Invalidate(stemBottomRect, true);
-                stemRightRect.X -= expandxtimes;
-                stemBottomRect.Width -= expandxtimes;
-                if (i < expandytimeshalf)
+                stemRightRect.X -= expandStepHorizontal;
+                stemBottomRect.Width -= expandStepHorizontal;
+                if (i < numVerticalExpandSteps)
                 {
-                    stemRightRect.Height -= expandytimes;
-                    stemBottomRect.Y -= expandytimes;
+                    stemRightRect.Height -= expandStepVertical;
+                    stemBottomRect.Y -= expandStepVertical;
                 }
                 System.Threading.Thread.Sleep(2);
             }
