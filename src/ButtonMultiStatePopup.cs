@@ -420,20 +420,20 @@ namespace OpenSaveLibrary
 		private void expand()
 		{
 			this.BorderStyle = BorderStyle.FixedSingle;
-			Rectangle parentRect = this.Bounds;
+			Rectangle bounds = this.Bounds;
 			for(int i = 0; i < numHorizontalExpandSteps; ++i) {
-				parentRect.Width += (int)(expandStepHorizontal*scaleX);
+				bounds.Width += (int)(expandStepHorizontal*scaleX);
 				if(i < numVerticalExpandSteps) {
-					parentRect.Height += (int)(expandStepVertical*scaleY);
+					bounds.Height += (int)(expandStepVertical*scaleY);
 				}
-				this.Bounds = parentRect;
+				this.Bounds = bounds;
 				this.Invalidate(true);
 			}
 			this.Width += numHorizontalExpandSteps;
 			// Moves the control one pixel up and left for the FixedSingle border. shrink moves it
 			// back.
-			parentRect.Location = new Point(parentRect.Location.X-1,parentRect.Location.Y-1);
-			this.Bounds = parentRect;
+			bounds.Location = new Point(bounds.Location.X-1,bounds.Location.Y-1);
+			this.Bounds = bounds;
 			this.Invalidate(true);
 			expanded = true;
 		}
@@ -457,13 +457,13 @@ namespace OpenSaveLibrary
 			if(!expanded) return;
 			Rectangle stemRightRect = new Rectangle(this.Location.X + this.Width - expandStepHorizontal, this.Location.Y,expandStepHorizontal,this.Height);
 			Rectangle stemBottomRect = new Rectangle(this.Location.X, this.Location.Y + this.Height - expandStepVertical, this.Width, expandStepVertical);
-			Rectangle parentRect = this.Bounds;
+			Rectangle bounds = this.Bounds;
 			for(int i = numHorizontalExpandSteps-1; i >= 0; --i) {
-				parentRect.Width -= (int)(expandStepHorizontal*scaleX);
+				bounds.Width -= (int)(expandStepHorizontal*scaleX);
 				if(i < numVerticalExpandSteps) {
-					parentRect.Height -= (int)(expandStepVertical*scaleY);
+					bounds.Height -= (int)(expandStepVertical*scaleY);
 				}
-				this.Bounds = parentRect;
+				this.Bounds = bounds;
 				this.Invalidate(true);
 				if(this.Parent!=null)
 				{
@@ -480,8 +480,8 @@ namespace OpenSaveLibrary
 				}
 			}
 			this.Width -= numHorizontalExpandSteps;
-			parentRect.Location = new Point(parentRect.Location.X+1,parentRect.Location.Y+1);
-			this.Bounds = parentRect;
+			bounds.Location = new Point(bounds.Location.X+1,bounds.Location.Y+1);
+			this.Bounds = bounds;
 			this.Invalidate(true);
 			expanded = false;
 			this.BorderStyle = BorderStyle.None;
